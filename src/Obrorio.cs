@@ -252,6 +252,7 @@ namespace Obrorio
                 }
                 else
                 {
+					SQLApplication.version.CodigodeMaquina = MachineCode;
 					RegisterNewDate(SQLApplication);
 					RegisterNewAuthCode(SQLApplication);
 					return SQLApplication;
@@ -517,7 +518,7 @@ namespace Obrorio
             }
             if (string.Equals(CreateAuthCode(Application.AplicacionName, Application.version.CodigodeMaquina), AuthCode))
 			{
-				Application.version.CodigodeActivacion = AuthCode;
+				Application.version.CodigodeActivacion = AuthCode.Code();
 				RegisterinWindows(Application);
 				return true;
 			}
