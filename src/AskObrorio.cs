@@ -356,9 +356,12 @@ namespace Obrorio
 
             String direction = "http://checkip.dyndns.org";
             System.Net.WebRequest req = System.Net.WebRequest.Create(direction);
-            System.Net.WebResponse resp = req.GetResponse();
-            System.IO.StreamReader sr = new System.IO.StreamReader(resp.GetResponseStream());
-            string response = sr.ReadToEnd().Trim();
+            string response;
+            using (System.Net.WebResponse resp = req.GetResponse())
+            using (System.IO.StreamReader sr = new System.IO.StreamReader(resp.GetResponseStream()))
+            {
+                response = sr.ReadToEnd().Trim();
+            }
             string[] a = response.Split(':');
             string a2 = a[1].Substring(1);
             string[] a3 = a2.Split('<');

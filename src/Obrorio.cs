@@ -620,7 +620,7 @@ namespace Obrorio
                 if (!appsactualizadas.ContainsKey(instalada.AplicacionName + instalada.version.RevitVersion)) continue;
                 var appactualizada = appsactualizadas[instalada.AplicacionName + instalada.version.RevitVersion];
                 
-				if (string.Compare(appactualizada.VERSION, instalada.version.AplicacionVersion) > 0)
+				if (appactualizada.VERSION.stringadouble() > instalada.version.AplicacionVersion.stringadouble())
 				{
 					if(!DownloadApplications.ContainsKey(appactualizada.APP_NAME + appactualizada.REVITVERSION))
 						DownloadApplications.Add(appactualizada.APP_NAME + appactualizada.REVITVERSION, appactualizada.DOWNLOAD);
@@ -636,9 +636,9 @@ namespace Obrorio
 			else
 			{
 				DatosAplicacion actual = GetCurrentWindowsRegistryApplication(app);
-				if (IsLicensed(actual))
+				if (actual != null && IsLicensed(actual))
 				{
-					string uri = "http://secure.licensing.example/AppAlerts/Alerts/";
+					string uri = "https://secure.licensing.example/AppAlerts/Alerts/";
 					var request = (HttpWebRequest)WebRequest.Create(uri);
 					request.Method = "HEAD";
 					HttpWebResponse response = null;
@@ -647,6 +647,7 @@ namespace Obrorio
 						response = (HttpWebResponse)request.GetResponse();
 						bool validurl = response.StatusCode == HttpStatusCode.OK;
 						HttpStatusCode status = response.StatusCode;
+						response.Close();
 						if (validurl)
 						{
 							HTML_control alerts = new HTML_control(uri);
@@ -668,7 +669,14 @@ namespace Obrorio
 			string response;
 			using (var client = new WebClient())
 			{
-				response = client.DownloadString("https://secure.licensing.example/getAllApps.php");
+				try
+				{
+					response = client.DownloadString("https://secure.licensing.example/getAllApps.php");
+				}
+				catch (WebException)
+				{
+					return new Dictionary<string, APPS>();
+				}
 			}
 			string response2 = response.Replace("\n", "");
 			string response3 = response2.Substring(1);
@@ -682,7 +690,7 @@ namespace Obrorio
 				foreach (APPS app in pareja.Value)
 				{
 					if (Actual == null) Actual = app;
-					else if (string.Compare(Actual.VERSION, app.VERSION) < 0)
+					else if (Actual.VERSION.stringadouble() < app.VERSION.stringadouble())
 					{
 						Actual = app;
 					}
@@ -747,9 +755,9 @@ namespace Obrorio
 			else
 			{
 				DatosAplicacion actual = GetCurrentWindowsRegistryApplication(app);
-				if (IsLicensed(actual))
+				if (actual != null && IsLicensed(actual))
 				{
-					string uri = "http://secure.licensing.example/AppAlerts/Alerts/";
+					string uri = "https://secure.licensing.example/AppAlerts/Alerts/";
 					var request = (HttpWebRequest)WebRequest.Create(uri);
 					request.Method = "HEAD";
 					HttpWebResponse response = null;
@@ -758,6 +766,7 @@ namespace Obrorio
 						response = (HttpWebResponse)request.GetResponse();
 						bool validurl = response.StatusCode == HttpStatusCode.OK;
 						HttpStatusCode status = response.StatusCode;
+						response.Close();
 						if (validurl)
 						{
 							HTML_control alerts = new HTML_control(uri);

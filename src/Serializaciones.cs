@@ -21,9 +21,10 @@ namespace Obrorio
 
             XmlSerializer x = new XmlSerializer(obj.GetType());
 
-            StreamWriter writer = new StreamWriter(path);
-            x.Serialize(writer, obj);
-            writer.Close();
+            using (StreamWriter writer = new StreamWriter(path))
+            {
+                x.Serialize(writer, obj);
+            }
 
         }
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Windows.Forms;
 using Obrorio.Control;
 using Obrorio.SetUp;
@@ -44,6 +45,14 @@ namespace Obrorio.Tests
 		{
 			var field = form.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
 			return field == null ? form.Text : (string)field.GetValue(form);
+		}
+
+		/// <summary>Runs act while no server can be reached: every request goes to a port where nothing listens</summary>
+		static void SinServidor(Action act)
+		{
+			IWebProxy proxy = WebRequest.DefaultWebProxy;
+			WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:1");
+			try { act(); } finally { WebRequest.DefaultWebProxy = proxy; }
 		}
 
 		static string StubLog(string name)
@@ -204,14 +213,18 @@ namespace Obrorio.Tests
 			Aplicacion app = Nueva("Tablas", "2020", "1");
 			Obrorio.Install(app, FingerPrint.Value());
 			Obrorio.Install(Nueva("Tablas", "2021", "2"), FingerPrint.Value());
+			Obrorio.Install(Nueva("Planos", "2020", "9"), FingerPrint.Value());
 			Obrorio.BorraAnteriores();
 			List<Form> shown = Closing(() => Obrorio.CierreRevit(app));
 			var lista = ((DownloadForm)Assert.Single(shown)).Lista.Items.Cast<string>();
 			Assert.Contains("Tablas2020", lista);
+			Assert.Contains("Planos2020", lista);
 			Assert.DoesNotContain("Tablas2021", lista);
 			Assert.Empty(Closing(() => Obrorio.CierreRevit(app)));
 			Obrorio.BorraAnteriores();
 			Assert.Single(Closing(() => Obrorio.CierreRevit(app)));
+			Obrorio.BorraAnteriores();
+			SinServidor(() => Assert.Empty(Closing(() => Obrorio.CierreRevit(Nueva()))));
 		}
 
 		[Fact]
@@ -225,6 +238,8 @@ namespace Obrorio.Tests
 			var lista = ((DownloadForm)Assert.Single(shown)).Lista.Items.Cast<string>();
 			Assert.Contains("Planos 2021.4", lista);
 			Assert.DoesNotContain("Tablas 2021.2", lista);
+			Obrorio.BorraAnteriores();
+			SinServidor(() => Assert.Empty(Closing(() => Obrorio.CierreRevit02(Nueva()))));
 		}
 
 		[Fact]
