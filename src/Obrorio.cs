@@ -641,12 +641,10 @@ namespace Obrorio
 					string uri = "https://secure.licensing.example/AppAlerts/Alerts/";
 					var request = (HttpWebRequest)WebRequest.Create(uri);
 					request.Method = "HEAD";
-					HttpWebResponse response = null;
 					try
 					{
-						response = (HttpWebResponse)request.GetResponse();
+						var response = (HttpWebResponse)request.GetResponse();
 						bool validurl = response.StatusCode == HttpStatusCode.OK;
-						HttpStatusCode status = response.StatusCode;
 						response.Close();
 						if (validurl)
 						{
@@ -665,7 +663,6 @@ namespace Obrorio
         private static Dictionary<string, APPS> ObtenUltimasVersiones()
         {
 			var serializer = new JavaScriptSerializer();
-			IList<APPS> applist = new List<APPS>();
 			string response;
 			using (var client = new WebClient())
 			{
@@ -678,13 +675,11 @@ namespace Obrorio
 					return new Dictionary<string, APPS>();
 				}
 			}
-			string response2 = response.Replace("\n", "");
-			string response3 = response2.Substring(1);
-			applist = serializer.Deserialize<List<APPS>>(response3);
-			var res = applist.Cast<APPS>().GroupBy(aplicacion => aplicacion.APP_NAME + aplicacion.REVITVERSION).ToDictionary(G => G.Key, G => G.ToList());
+			var applist = serializer.Deserialize<List<APPS>>(response.Replace("\n", "").Substring(1));
+			var versionesporapp = applist.GroupBy(aplicacion => aplicacion.APP_NAME + aplicacion.REVITVERSION).ToDictionary(G => G.Key, G => G.ToList());
 			var appsactuales = new Dictionary<string,APPS>();
 
-			foreach (var pareja in res)
+			foreach (var pareja in versionesporapp)
 			{
 				APPS Actual = null;
 				foreach (APPS app in pareja.Value)
@@ -724,10 +719,10 @@ namespace Obrorio
 							string[] listver = versions.Split(new string[] { "\n", "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
 							foreach (string s in listver)
 							{
-								int numver = (Convert.ToInt16(s));
+								int numver = Convert.ToInt16(s);
 								if (numver > maxim) maxim = numver;
 							}
-							if (maxim > (Convert.ToInt16(instalada.version.AplicacionVersion)))
+							if (maxim > Convert.ToInt16(instalada.version.AplicacionVersion))
 							{
 								PathDownload = "https://www.licensing.example/Downloads/" + instalada.AplicacionName + "/" + instalada.version.RevitVersion + "/";
 								string AplName = instalada.AplicacionName + " " + instalada.version.RevitVersion + "." + maxim.ToString();
@@ -760,12 +755,10 @@ namespace Obrorio
 					string uri = "https://secure.licensing.example/AppAlerts/Alerts/";
 					var request = (HttpWebRequest)WebRequest.Create(uri);
 					request.Method = "HEAD";
-					HttpWebResponse response = null;
 					try
 					{
-						response = (HttpWebResponse)request.GetResponse();
+						var response = (HttpWebResponse)request.GetResponse();
 						bool validurl = response.StatusCode == HttpStatusCode.OK;
-						HttpStatusCode status = response.StatusCode;
 						response.Close();
 						if (validurl)
 						{
