@@ -354,19 +354,14 @@ namespace Obrorio
         public static string GetPublicIP()
         {
 
-            String direction = "http://checkip.dyndns.org";
-            System.Net.WebRequest req = System.Net.WebRequest.Create(direction);
+            WebRequest req = WebRequest.Create("http://checkip.dyndns.org");
             string response;
-            using (System.Net.WebResponse resp = req.GetResponse())
-            using (System.IO.StreamReader sr = new System.IO.StreamReader(resp.GetResponseStream()))
+            using (WebResponse resp = req.GetResponse())
+            using (StreamReader sr = new StreamReader(resp.GetResponseStream()))
             {
                 response = sr.ReadToEnd().Trim();
             }
-            string[] a = response.Split(':');
-            string a2 = a[1].Substring(1);
-            string[] a3 = a2.Split('<');
-            string a4 = a3[0];
-            return a4;
+            return response.Split(':')[1].Substring(1).Split('<')[0];
 
         }
 
