@@ -101,7 +101,7 @@ namespace Obrorio
         {
             if (!NetworkInterface.GetIsNetworkAvailable())
             {
-                return "No Internet connection, please get online.";
+                return Utiles.NoInternet;
             }
             DatosCliente DatosdelCliente = new DatosCliente();
             WebClient client = new WebClient();
