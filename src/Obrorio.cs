@@ -560,7 +560,7 @@ namespace Obrorio
 		public static string XmlName = "Configuration.xml";
 		public static int CompruebaAnteriores()
 		{
-			NumeroLLamadas LaRuta = new NumeroLLamadas();
+			NumeroLLamadas Llamadas = new NumeroLLamadas();
 			if (!Directory.Exists(Utiles.ruta_Obrorio_Misdocumentos()))
 			{
 				Directory.CreateDirectory(Utiles.ruta_Obrorio_Misdocumentos());
@@ -568,37 +568,37 @@ namespace Obrorio
 			string fullFilePath = Utiles.ruta_Obrorio_Misdocumentos() + "\\" + XmlName;
 			if (!File.Exists(fullFilePath))
 			{
-				Serializaciones.WriteToFile(LaRuta, fullFilePath);
+				Serializaciones.WriteToFile(Llamadas, fullFilePath);
 				return 0;
 			}
 
-			XmlSerializer LeeSerialiar = new XmlSerializer(typeof(NumeroLLamadas));
-			StreamReader Lee = new StreamReader(fullFilePath);
-			LaRuta = (NumeroLLamadas)LeeSerialiar.Deserialize(Lee);
-			Lee.Close();
-			return LaRuta.numero;
+			XmlSerializer Serializador = new XmlSerializer(typeof(NumeroLLamadas));
+			StreamReader Lector = new StreamReader(fullFilePath);
+			Llamadas = (NumeroLLamadas)Serializador.Deserialize(Lector);
+			Lector.Close();
+			return Llamadas.numero;
 		}
 		public static void BorraAnteriores()
 		{
-			NumeroLLamadas LaRuta = new NumeroLLamadas();
-			LaRuta.numero = 0;
+			NumeroLLamadas Llamadas = new NumeroLLamadas();
+			Llamadas.numero = 0;
 			if (!Directory.Exists(Utiles.ruta_Obrorio_Misdocumentos()))
 			{
 				Directory.CreateDirectory(Utiles.ruta_Obrorio_Misdocumentos());
 			}
 			string fullFilePath = Utiles.ruta_Obrorio_Misdocumentos() + "\\" + XmlName;
-			Serializaciones.WriteToFile(LaRuta, fullFilePath);
+			Serializaciones.WriteToFile(Llamadas, fullFilePath);
 		}
 		public static void EscribeAnteriores()
 		{
-			NumeroLLamadas LaRuta = new NumeroLLamadas();
-			LaRuta.numero = 1;
+			NumeroLLamadas Llamadas = new NumeroLLamadas();
+			Llamadas.numero = 1;
 			if (!Directory.Exists(Utiles.ruta_Obrorio_Misdocumentos()))
 			{
 				Directory.CreateDirectory(Utiles.ruta_Obrorio_Misdocumentos());
 			}
 			string fullFilePath = Utiles.ruta_Obrorio_Misdocumentos() + "\\" + XmlName;
-			Serializaciones.WriteToFile(LaRuta, fullFilePath);
+			Serializaciones.WriteToFile(Llamadas, fullFilePath);
 		}
 
 
