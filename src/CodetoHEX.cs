@@ -29,8 +29,8 @@ namespace Obrorio
         /// <param name="trozo">String to convert</param>
         public static string ToHex(this string trozo)
         {
-            byte[] encryptedbytes = Encoding.UTF8.GetBytes(trozo);
-            string s = BitConverter.ToString(encryptedbytes);
+            byte[] bytes = Encoding.UTF8.GetBytes(trozo);
+            string s = BitConverter.ToString(bytes);
             s = s.Replace("-", "");
             return s;
         }
