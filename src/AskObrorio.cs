@@ -66,7 +66,6 @@ namespace Obrorio
                 return "No Internet connection, please get online!";
             }
             string code = Obrorio.Eraseall(app.AplicacionName, app.version.CodigodeMaquina);
-            DatosCliente DatosdelCliente = new DatosCliente();
             WebClient client = new WebClient();
             string downloadString = client.DownloadString(@"http://secure.vendorlicense.example/sendMail.php?appname=" + app.AplicacionName + "&revitversion=" + app.version.RevitVersion + "&version=" + app.version.AplicacionVersion + "&cpucode=" + app.version.CodigodeMaquina + "&mail=" + Uri.EscapeDataString(Email ?? "") + "&code=" + code);
 
@@ -103,7 +102,6 @@ namespace Obrorio
             {
                 return Utiles.NoInternet;
             }
-            DatosCliente DatosdelCliente = new DatosCliente();
             WebClient client = new WebClient();
             string downloadString = client.DownloadString(@"http://secure.vendorlicense.example/askForCoupon.php?appname=" + app.AplicacionName + "&revitversion=" + app.version.RevitVersion + "&version=" + app.version.AplicacionVersion + "&cpucode=" + app.version.CodigodeMaquina + "&mail=" + Uri.EscapeDataString(Email ?? "") + "&coupon=" + Coupon);
 
@@ -142,7 +140,6 @@ namespace Obrorio
                 return "No Internet connection, please get online!";
             }
             string code = Obrorio.Eraseall(app.AplicacionName, app.version.CodigodeMaquina);
-            DatosCliente DatosdelCliente = new DatosCliente();
             WebClient client = new WebClient();
             string downloadString = client.DownloadString(@"http://secure.vendorlicense.example/activate.php?appname=" + app.AplicacionName + "&revitversion=" + app.version.RevitVersion + "&version=" + app.version.AplicacionVersion + "&cpucode=" + app.version.CodigodeMaquina + "&code=" + code);
 
