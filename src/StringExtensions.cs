@@ -49,7 +49,6 @@ namespace Obrorio
                     continue;
                
                 int value = Convert.ToInt32(hex, 16);
-                string stringValue = char.ConvertFromUtf32(value);
                 char charValue = (char)value;
                 normalString += charValue.ToString();
             }
